@@ -95,9 +95,9 @@ namespace RcxExport
 
                     string[] columns = lines[i].Split(new char[] { '|' });
 
-                    // A row is styled red bold only when its second field is exactly "yes",
+                    // A row is styled red bold only when its alarm field (the third) is exactly "yes",
                     // case-sensitive.
-                    ICellStyle style = columns[1] == "yes" ? alarm_style : normal_style;
+                    ICellStyle style = columns[2] == "yes" ? alarm_style : normal_style;
 
                     //图片前4列是文本，直接写入
                     for (int j = 0; j < 4; j++)

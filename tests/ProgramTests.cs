@@ -53,6 +53,12 @@ namespace RcxExport.Tests
             Assert.Equal("cam-03|41.2|yes|2026-12-13 08:10:00", text(3, 4));
             Assert.Null(sheet.GetRow(4));
 
+            // Only the row whose alarm field is "yes" is red bold; cam-02's "yes" is its temperature.
+            IFont plain = sheet.GetRow(2).GetCell(0).CellStyle.GetFont(wb), alarm = sheet.GetRow(3).GetCell(0).CellStyle.GetFont(wb);
+            Assert.False(plain.IsBold);
+            Assert.True(alarm.IsBold);
+            Assert.Equal(NPOI.HSSF.Util.HSSFColor.Red.Index, alarm.Color);
+
             // Each picture as column, row and the last byte of its photo; row 2 has no infra-red photo.
             var pictures = ((HSSFPatriarch)sheet.DrawingPatriarch).Children.Cast<HSSFPicture>()
                 .Select(p => $"{p.ClientAnchor.Col1},{p.ClientAnchor.Row1},{p.PictureData.Data.Last()}").OrderBy(s => s);
