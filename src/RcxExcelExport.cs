@@ -128,6 +128,7 @@ namespace RcxExport
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -139,15 +140,18 @@ namespace RcxExport
         {
             try
             {
-                FileStream file = new FileStream(m_excelFile, FileMode.Create, FileAccess.Write);
+                using (FileStream file = new FileStream(m_excelFile, FileMode.Create, FileAccess.Write))
+                {
                     m_wb.Write(file);
                     file.Close();
+                }
                 m_wb.Close();
 
                 File.Delete(m_txtFile);
             }
             catch(Exception)
             {
+                throw;
             }
         }
     }

@@ -63,6 +63,15 @@ namespace RcxExport.Tests
             var pictures = ((HSSFPatriarch)sheet.DrawingPatriarch).Children.Cast<HSSFPicture>()
                 .Select(p => $"{p.ClientAnchor.Col1},{p.ClientAnchor.Row1},{p.PictureData.Data.Last()}").OrderBy(s => s);
             Assert.Equal(new[] { "4,1,1", "4,2,1", "4,3,1", "5,1,2", "5,3,2" }, pictures);
+
+            // A text file that cannot be read stops the export: no workbook, and the text file stays.
+            File.WriteAllLines(txt, new[] { $"cam-04|36.6|no|2026-12-13 08:15:00|{v}|{ir}" });
+            using (new FileStream(txt, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Assert.ThrowsAny<Exception>(() => Run(txt, Path.Combine(m_dir, "locked.xls")));
+            }
+            Assert.True(File.Exists(txt));
+            Assert.False(File.Exists(Path.Combine(m_dir, "locked.xls")));
         }
 
         [Fact]
