@@ -116,7 +116,7 @@ namespace RcxExport
 
                             // Every file is registered as JPEG whatever its real format.
                             int pictureIdx = m_wb.AddPicture(bytes, NPOI.SS.UserModel.PictureType.JPEG);
-                            NPOI.HSSF.UserModel.HSSFPatriarch patriarch = (NPOI.HSSF.UserModel.HSSFPatriarch)m_sheet.CreateDrawingPatriarch();
+                            IDrawing patriarch = m_sheet.CreateDrawingPatriarch();
 
                             //设置图放置的行列
                             HSSFClientAnchor anchor = new HSSFClientAnchor(0, 0, 0, 0, k, i + 1, k + 1, i + 2);
