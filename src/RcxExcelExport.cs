@@ -38,7 +38,7 @@ namespace RcxExport
         private void MakeTitle()
         {
 
-            m_sheet.CreateRow(0).HeightInPoints = (18);
+            m_sheet.CreateRow(0).HeightInPoints = 18;
             List<string> colNames = new List<string>() { "device name", "temperature","alarm","time" ,"visible light","Infra-red" };
             colNames.ForEach(c => {
                 m_sheet.GetRow(0).CreateCell(colNames.IndexOf(c)).SetCellValue(c);
@@ -91,7 +91,7 @@ namespace RcxExport
                     IRow row = m_sheet.CreateRow(i + 1);
 
                     // A tall row gives room for the photos anchored to it.
-                    row.HeightInPoints = (80f);
+                    row.HeightInPoints = 80f;
 
                     string[] columns = lines[i].Split(new char[] { '|' });
 
