@@ -60,75 +60,68 @@ namespace RcxExport
         }
         private void FillData()
         {
-            try
+            //非报警文字样式
+            IFont font_normal_style = m_wb.CreateFont();
+            font_normal_style.FontName = "Arial";
+            font_normal_style.FontHeightInPoints = 10;
+            
+            //正常文字样式
+            ICellStyle normal_style = m_wb.CreateCellStyle();
+            normal_style.SetFont(font_normal_style);
+
+            //报警文字红色加粗
+            IFont font_alarm_style = m_wb.CreateFont();
+            font_alarm_style.FontName = "Arial";
+            font_alarm_style.IsBold = true;
+            font_alarm_style.Color = NPOI.HSSF.Util.HSSFColor.Red.Index;
+            font_alarm_style.FontHeightInPoints = 10;
+
+            //报警文字样式
+            ICellStyle alarm_style = m_wb.CreateCellStyle();
+            alarm_style.SetFont(font_alarm_style);
+
+            //取出格式正确的行
+            List<string> lines = File.ReadAllLines(m_txtFile, Encoding.Default).Where(c => c.Split(new char[] { '|' }).Length == 6).ToList();
+
+            for (int i = 0; i < lines.Count; i++)
             {
-                //非报警文字样式
-                IFont font_normal_style = m_wb.CreateFont();
-                font_normal_style.FontName = "Arial";
-                font_normal_style.FontHeightInPoints = 10;
-                
-                //正常文字样式
-                ICellStyle normal_style = m_wb.CreateCellStyle();
-                normal_style.SetFont(font_normal_style);
+                //从第一行开始填数据，因为第0行是标题
+                IRow row = m_sheet.CreateRow(i + 1);
 
-                //报警文字红色加粗
-                IFont font_alarm_style = m_wb.CreateFont();
-                font_alarm_style.FontName = "Arial";
-                font_alarm_style.IsBold = true;
-                font_alarm_style.Color = NPOI.HSSF.Util.HSSFColor.Red.Index;
-                font_alarm_style.FontHeightInPoints = 10;
+                // A tall row gives room for the photos anchored to it.
+                row.HeightInPoints = 80f;
 
-                //报警文字样式
-                ICellStyle alarm_style = m_wb.CreateCellStyle();
-                alarm_style.SetFont(font_alarm_style);
+                string[] columns = lines[i].Split(new char[] { '|' });
 
-                //取出格式正确的行
-                List<string> lines = File.ReadAllLines(m_txtFile, Encoding.Default).Where(c => c.Split(new char[] { '|' }).Length == 6).ToList();
+                // A row is styled red bold only when its alarm field (the third) is exactly "yes",
+                // case-sensitive.
+                ICellStyle style = columns[2] == "yes" ? alarm_style : normal_style;
 
-                for (int i = 0; i < lines.Count; i++)
+                //图片前4列是文本，直接写入
+                for (int j = 0; j < 4; j++)
                 {
-                    //从第一行开始填数据，因为第0行是标题
-                    IRow row = m_sheet.CreateRow(i + 1);
-
-                    // A tall row gives room for the photos anchored to it.
-                    row.HeightInPoints = 80f;
-
-                    string[] columns = lines[i].Split(new char[] { '|' });
-
-                    // A row is styled red bold only when its alarm field (the third) is exactly "yes",
-                    // case-sensitive.
-                    ICellStyle style = columns[2] == "yes" ? alarm_style : normal_style;
-
-                    //图片前4列是文本，直接写入
-                    for (int j = 0; j < 4; j++)
+                    ICell cell = row.CreateCell(j);
+                    cell.SetCellValue(columns[j]);
+                    cell.CellStyle = style;
+                }
+                //图片的列号为4、5
+                for (int k = 4; k < 6; k++)
+                {
+                    // A missing photo path leaves its cell empty and does not stop the row.
+                    if(File.Exists(columns[k]))
                     {
-                        ICell cell = row.CreateCell(j);
-                        cell.SetCellValue(columns[j]);
-                        cell.CellStyle = style;
-                    }
-                    //图片的列号为4、5
-                    for (int k = 4; k < 6; k++)
-                    {
-                        // A missing photo path leaves its cell empty and does not stop the row.
-                        if(File.Exists(columns[k]))
-                        {
-                            byte[] bytes = File.ReadAllBytes(columns[k]);
+                        byte[] bytes = File.ReadAllBytes(columns[k]);
 
-                            // Every file is registered as JPEG whatever its real format.
-                            int pictureIdx = m_wb.AddPicture(bytes, NPOI.SS.UserModel.PictureType.JPEG);
-                            IDrawing patriarch = m_sheet.CreateDrawingPatriarch();
+                        // Every file is registered as JPEG whatever its real format.
+                        int pictureIdx = m_wb.AddPicture(bytes, NPOI.SS.UserModel.PictureType.JPEG);
+                        IDrawing patriarch = m_sheet.CreateDrawingPatriarch();
 
-                            //设置图放置的行列
-                            HSSFClientAnchor anchor = new HSSFClientAnchor(0, 0, 0, 0, k, i + 1, k + 1, i + 2);
+                        //设置图放置的行列
+                        HSSFClientAnchor anchor = new HSSFClientAnchor(0, 0, 0, 0, k, i + 1, k + 1, i + 2);
 
-                            patriarch.CreatePicture(anchor, pictureIdx);
-                        }
+                        patriarch.CreatePicture(anchor, pictureIdx);
                     }
                 }
-            }
-            catch (Exception)
-            {
-                throw;
             }
         }
 
@@ -138,21 +131,13 @@ namespace RcxExport
         /// </summary>
         private void OutputFile()
         {
-            try
+            using (FileStream file = new FileStream(m_excelFile, FileMode.Create, FileAccess.Write))
             {
-                using (FileStream file = new FileStream(m_excelFile, FileMode.Create, FileAccess.Write))
-                {
-                    m_wb.Write(file);
-                    file.Close();
-                }
-                m_wb.Close();
+                m_wb.Write(file);
+            }
+            m_wb.Close();
 
-                File.Delete(m_txtFile);
-            }
-            catch(Exception)
-            {
-                throw;
-            }
+            File.Delete(m_txtFile);
         }
     }
 }
